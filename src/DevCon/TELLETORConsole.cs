@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace DevCon
+{
+    /// <summary>
+    /// Concrete console component. It adds nothing to ConsoleBase.
+    /// </summary>
+    public class TELLETORConsole : ConsoleBase  { }
+}
