@@ -1,4 +1,5 @@
 using UnityEngine;
+using CIGEnums = CIG.Enums;
 
 public class AttachedElementTypeList : MonoBehaviour {
     public CIGEnums.ElementType[] elementTypes;

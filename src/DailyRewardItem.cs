@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using IXBERO.Localization;
 
 public abstract class DailyRewardItem : MonoBehaviour
 {

@@ -1,4 +1,5 @@
 using IXBERO.Core;
+using CIGEnums = CIG.Enums;
 
 /// <summary>
 /// Singleton that re-raises the landmark and shop-building viewed-count changes as one event, so
