@@ -1,5 +1,6 @@
 // Does the engine's part: builds the scene that the game's scripts expect, then runs its frames.
 using System;
+using LanvoRix;
 using TELLETOR.Components;
 using UnityEngine;
 
@@ -23,11 +24,23 @@ public static class Program
         SpriteAnimator animator = new GameObject("Waves").AddComponent<SpriteAnimator>();
         Host.Set(animator, "clip", animation);
 
-        Host.Run(3f, FrameTime);
+        IslandScene islandScene = new IslandScene();
+        Host.Run(1f, FrameTime);
+        Builder builder = islandScene.builder;
+        builder.BeginBuild(islandScene.house, new GridIndex(4, 4));
+        Host.Run(1f, FrameTime);
+        GridTile house = builder.FinishBuild();
+        builder.BeginRoad(islandScene.street);
+        for (int u = 2; u < 8; u++)
+            builder.UpdateRoad(new GridIndex(u, 5));
+        builder.FinishRoad();
+        Host.Run(1f, FrameTime);
 
         Console.WriteLine("Frame rate: " + Application.targetFrameRate);
         Console.WriteLine("Music playing: " + audio.GetComponent<AudioSource>().isPlaying);
         Console.WriteLine("Waves show: " + animator.SpriteRenderer.sprite.name);
+        Console.WriteLine("House at " + house.index + ", next to a road: " + house.GetComponent<Building>().hasRoad);
+        Console.WriteLine("Camera at " + islandScene.camera.transform.position + ", size " + islandScene.camera.orthographicSize.ToString("F2"));
         Console.WriteLine("Ran " + Time.frameCount + " frames, " + Time.time.ToString("F1") + " s.");
     }
 }
