@@ -1,6 +1,6 @@
 // The island's part of the scene: a 16 x 16 grid with a lake of water cells in its far corner,
 // the island's builder, input, destroyer, vehicle manager and camera, and the prefabs that the
-// builder places.
+// builder places, and a balloon that flies to unlock buildings with its shadow.
 using IXBERO.Scheduling;
 using LanvoRix;
 using UnityEngine;
@@ -25,6 +25,7 @@ public class IslandScene
     public readonly GameObject street;
     public readonly GameObject rail;
     public readonly GameObject bridge;
+    public readonly GameObject balloon;
 
     public IslandScene()
     {
@@ -77,6 +78,36 @@ public class IslandScene
         Road streetRoad = street.GetComponent<Road>();
         streetRoad.bridgeableTypes = new[] { RailType };
         streetRoad.bridgePrefabs = new[] { bridge };
+
+        balloon = Host.Prefab("Balloon");
+        balloon.AddComponent<SpriteRenderer>();
+        UnlockBuildingVehicle vehicle = balloon.AddComponent<UnlockBuildingVehicle>();
+        vehicle.speed = 1f;
+        vehicle.spriteSheetSize = 2;
+        vehicle.sprites = Sprites("balloon", 8);
+        GameObject shadow = Host.Prefab("Shadow");
+        shadow.transform.parent = balloon.transform;
+        shadow.AddComponent<SpriteRenderer>();
+        UnlockVehicleShadowController shadowController = shadow.AddComponent<UnlockVehicleShadowController>();
+        Host.Set(shadowController, "sprites", Sprites("shadow", 4));
+        Host.Set(shadowController, "_sizeInTilesU", 1);
+        Host.Set(shadowController, "_sizeInTilesV", 1);
+        Host.Set(shadowController, "_vehicle", vehicle);
+    }
+
+    public UnlockBuildingVehicle SpawnBalloon(GridPoint[] path, float[] flyingHeight, TELLETOR.Direction idleDirection)
+    {
+        UnlockBuildingVehicle vehicle = Object.Instantiate(balloon).GetComponent<UnlockBuildingVehicle>();
+        vehicle.SpawnAt(grid, new CIGUnlockBuilding.SVehicleSpawnInfo { path = path, flyingHeight = flyingHeight, idleDirection = idleDirection });
+        return vehicle;
+    }
+
+    private static Sprite[] Sprites(string name, int count)
+    {
+        Sprite[] sprites = new Sprite[count];
+        for (int i = 0; i < count; i++)
+            sprites[i] = new Sprite(name + "_" + i);
+        return sprites;
     }
 
     private static GameObject Tile(string name, GridSize size)
@@ -94,9 +125,7 @@ public class IslandScene
         GameObject prefab = Tile(name, new GridSize(1, 1));
         Road road = prefab.AddComponent<Road>();
         road.type = type;
-        road.sprites = new Sprite[16];
-        for (int i = 0; i < 16; i++)
-            road.sprites[i] = new Sprite(name + "_" + i);
+        road.sprites = Sprites(name, 16);
         return prefab;
     }
 }

@@ -34,12 +34,17 @@ public static class Program
         for (int u = 2; u < 8; u++)
             builder.UpdateRoad(new GridIndex(u, 5));
         builder.FinishRoad();
-        Host.Run(1f, FrameTime);
+        UnlockBuildingVehicle balloon = islandScene.SpawnBalloon(new[] { new GridPoint(0f, 0f), new GridPoint(4f, 0f), new GridPoint(4f, 2f) },
+            new[] { 0f, 1f, 0f }, TELLETOR.Direction.NorthEast);
+        bool landed = false;
+        balloon.OnTargetReachedEvent += vehicle => landed = true;
+        Host.Run(5f, FrameTime);
 
         Console.WriteLine("Frame rate: " + Application.targetFrameRate);
         Console.WriteLine("Music playing: " + audio.GetComponent<AudioSource>().isPlaying);
         Console.WriteLine("Waves show: " + animator.SpriteRenderer.sprite.name);
         Console.WriteLine("House at " + house.index + ", next to a road: " + house.GetComponent<Building>().hasRoad);
+        Console.WriteLine("Balloon landed: " + landed + ", at " + balloon.transform.position);
         Console.WriteLine("Camera at " + islandScene.camera.transform.position + ", size " + islandScene.camera.orthographicSize.ToString("F2"));
         Console.WriteLine("Ran " + Time.frameCount + " frames, " + Time.time.ToString("F1") + " s.");
     }

@@ -38,7 +38,7 @@ public class UnlockBuildingVehicle : MonoBehaviour
 	protected bool _isTravelling;
 	protected bool _isLeavingMap;
 	// +1 for forward facws, -1 for backward facing
-	protected int _travelDirection;
+	protected int _travelDirection = 1;
 	protected int _currentSegment;
 	protected float _currentT;
 	protected CIGUnlockBuilding _unlockBuilding;
