@@ -38,6 +38,16 @@ public static class Program
             new[] { 0f, 1f, 0f }, TELLETOR.Direction.NorthEast);
         bool landed = false;
         balloon.OnTargetReachedEvent += vehicle => landed = true;
+        ListScene list = new ListScene(UIScrollView.Movement.Vertical);
+        Host.Frame(FrameTime);
+        list.recycler.Initialize(50, (row, index) => row.GetComponent<UILabel>().text = "Row " + index);
+        list.recycler.ScrollPosition = 0.5f;
+
+        GameObject sparkle = new GameObject("Sparkle");
+        TweenScale sparkleScale = sparkle.AddComponent<TweenScale>();
+        sparkleScale.from = Vector3.zero;
+        Host.Set(sparkle.AddComponent<SparkleScalingParticle>(), "scaleAnimation", sparkleScale);
+
         Host.Run(5f, FrameTime);
 
         Console.WriteLine("Frame rate: " + Application.targetFrameRate);
@@ -45,6 +55,8 @@ public static class Program
         Console.WriteLine("Waves show: " + animator.SpriteRenderer.sprite.name);
         Console.WriteLine("House at " + house.index + ", next to a road: " + house.GetComponent<Building>().hasRoad);
         Console.WriteLine("Balloon landed: " + landed + ", at " + balloon.transform.position);
+        Console.WriteLine("List shows rows " + list.recycler.itemParent.GetComponentsInChildren<UILabel>()[0].text + " and on, at " + list.recycler.ScrollPosition);
+        Console.WriteLine("Sparkle at " + sparkle.transform.localPosition);
         Console.WriteLine("Camera at " + islandScene.camera.transform.position + ", size " + islandScene.camera.orthographicSize.ToString("F2"));
         Console.WriteLine("Ran " + Time.frameCount + " frames, " + Time.time.ToString("F1") + " s.");
     }

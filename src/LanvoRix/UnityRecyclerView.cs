@@ -394,7 +394,7 @@ namespace LanvoRix
 			else
 			{
 				Vector3 overScroll = getOverScroll();
-				if(overScroll.x > 0 || overScroll.y > 0)
+				if(overScroll.x > 0 || overScroll.y < 0)
 				{
 					scrollView.MoveRelative(overScroll);
 				}	
@@ -577,7 +577,8 @@ namespace LanvoRix
 			}
 		}
 
-		//we move the content by the value the end stretcher is over the clipping panel
+		//we move the content by the value the end stretcher is inside the clipping panel: to the right
+		//for horizontal lists (positive x), and down for vertical ones, which grow downward (negative y)
 		private Vector3 getOverScroll()
 		{
 			var endStretcherWidget = _endStretcher.GetComponent<UIWidget>();
@@ -606,7 +607,7 @@ namespace LanvoRix
 				{
 					endElementBottom = corners[3].y;
 					clippingPanelBottom = panelCorners[3].y;
-					clippingPanelYClipSoftness = clippingPanel.clipSoftness.y;
+					clippingPanelYClipSoftness = -clippingPanel.clipSoftness.y;
 				}
 				break;
 

@@ -68,6 +68,16 @@ namespace UnityEngine
         public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1})", x, y, z); }
     }
 
+    public struct Vector4
+    {
+        public float x;
+        public float y;
+        public float z;
+        public float w;
+
+        public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+    }
+
     public struct Quaternion
     {
         public float x;
@@ -80,6 +90,9 @@ namespace UnityEngine
         public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
     }
 
+    /// <summary>
+    /// A translation and a scale: the transforms of a flat scene.
+    /// </summary>
     public struct Matrix4x4
     {
         public Vector3 translation;
