@@ -48,6 +48,12 @@ public static class Program
         sparkleScale.from = Vector3.zero;
         Host.Set(sparkle.AddComponent<SparkleScalingParticle>(), "scaleAnimation", sparkleScale);
 
+        DailyRewardScene rewards = new DailyRewardScene();
+        DailyReward dailyReward = Host.Set(Host.Set(new DailyReward(), "_currency", "Gold"), "_value", 500f);
+        rewards.todayItem.Show(dailyReward, DailyRewardItem.ItemState.Active, "Today");
+        rewards.todayItem.FinishedCountDownEvent += item => dailyReward.CollectReward();
+        rewards.todayItem.PlayCountDown();
+
         Host.Run(5f, FrameTime);
 
         Console.WriteLine("Frame rate: " + Application.targetFrameRate);
@@ -57,6 +63,7 @@ public static class Program
         Console.WriteLine("Balloon landed: " + landed + ", at " + balloon.transform.position);
         Console.WriteLine("List shows rows " + list.recycler.itemParent.GetComponentsInChildren<UILabel>()[0].text + " and on, at " + list.recycler.ScrollPosition);
         Console.WriteLine("Sparkle at " + sparkle.transform.localPosition);
+        Console.WriteLine("Gold after today's reward: " + rewards.gameState.GetValue("Gold"));
         Console.WriteLine("Camera at " + islandScene.camera.transform.position + ", size " + islandScene.camera.orthographicSize.ToString("F2"));
         Console.WriteLine("Ran " + Time.frameCount + " frames, " + Time.time.ToString("F1") + " s.");
     }

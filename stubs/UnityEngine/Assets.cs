@@ -52,10 +52,10 @@ namespace UnityEngine
                 else if (mode == WrapMode.PingPong)
                     time = first.time + Mathf.PingPong(time - first.time, length);
             }
-            if (time <= first.time)
-                return first.value;
             if (time >= last.time)
                 return last.value;
+            if (time <= first.time)
+                return first.value;
             int i = 1;
             while (keys[i].time < time)
                 i++;
