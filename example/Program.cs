@@ -54,6 +54,12 @@ public static class Program
         rewards.todayItem.FinishedCountDownEvent += item => dailyReward.CollectReward();
         rewards.todayItem.PlayCountDown();
 
+        PopupScene popups = new PopupScene();
+        popups.sales.CurrentSale = new CIG.Economy.Sale { Start = DateTime.UtcNow, End = DateTime.UtcNow.AddDays(1) };
+        popups.shopBuildings.AddNonViewed("Cottage", CIG.Enums.ShopType.Residential);
+        popups.landmarks.AddNonViewed("Lighthouse");
+        popups.popups.FSM.SwitchState<ShopPopupState>().OpenShop(CIG.Enums.ShopType.Residential);
+
         Host.Run(5f, FrameTime);
 
         Console.WriteLine("Frame rate: " + Application.targetFrameRate);
@@ -64,6 +70,8 @@ public static class Program
         Console.WriteLine("List shows rows " + list.recycler.itemParent.GetComponentsInChildren<UILabel>()[0].text + " and on, at " + list.recycler.ScrollPosition);
         Console.WriteLine("Sparkle at " + sparkle.transform.localPosition);
         Console.WriteLine("Gold after today's reward: " + rewards.gameState.GetValue("Gold"));
+        Console.WriteLine("Shop shows " + popups.shopItemsTitle.text + " (sale: " + popups.saleIcon.activeSelf + "), new in the shop: "
+            + popups.badges.GetCount(CIG.Enums.BadgeCategory.HUD));
         Console.WriteLine("Camera at " + islandScene.camera.transform.position + ", size " + islandScene.camera.orthographicSize.ToString("F2"));
         Console.WriteLine("Ran " + Time.frameCount + " frames, " + Time.time.ToString("F1") + " s.");
     }

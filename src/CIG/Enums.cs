@@ -9,5 +9,24 @@ namespace CIG
             Beach,
             Road
         }
+
+        public enum BadgeCategory
+        {
+            HUD,
+            ShopResidential,
+            ShopCommercial,
+            ShopCommunity,
+            ShopDecorations,
+            ShopSpecial
+        }
+
+        public enum ShopType
+        {
+            Residential,
+            Commercial,
+            Community,
+            Decorations,
+            Landmarks
+        }
     }
 }
