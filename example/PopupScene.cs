@@ -1,5 +1,5 @@
-// The popups and the shop: the popup manager with a view for each popup, the shop's managers, and
-// the shop's two item slots on a grid.
+// The popups and the shop: the popup manager with a view for each popup (the social popup among
+// them), the shop's managers, and the shop's two item slots on a grid.
 using CIG.Economy;
 using PopupUlt;
 using UnityEngine;
@@ -12,6 +12,8 @@ public class PopupScene
     public readonly UILabel shopItemsTitle;
     public readonly UILabel infoText;
     public readonly UILabel rewardText;
+    public readonly SocialPopupView socialView;
+    public readonly UILabel friendCode;
     public readonly CIGSaleManager sales;
     public readonly CIGShopBuildingManager shopBuildings;
     public readonly CIGLandmarksManager landmarks;
@@ -30,6 +32,10 @@ public class PopupScene
         shopItemsTitle = Label(View<ShopItemsPopupView>(root, "Shop Items Popup"), "_title");
         infoText = Label(View<InfoPopupView>(root, "Info Popup"), "_text");
         rewardText = Label(View<ReceiveRewardPopupView>(root, "Receive Reward Popup"), "_rewards");
+        socialView = View<SocialPopupView>(root, "Social Popup");
+        friendCode = Label(socialView, "_friendCode");
+        Host.Set(socialView, "_redeemInputbox", new GameObject("Code").AddComponent<UIInput>());
+        Host.Set(socialView, "_redeemButton", new GameObject("Redeem").AddComponent<UIButton>());
         Host.Set(popups, "_views", root.GetComponentsInChildren<PopupView>(true));
         root.SetActive(true);
 

@@ -10,6 +10,11 @@ public static class Program
 
     public static void Main()
     {
+        // The game's server stand-in, on loopback; the web service finds it through its setting.
+        Server.GameServer server = new Server.GameServer();
+        server.AddGiftCode("WELCOME", "1 Gold=250 Cash=5", DateTime.UtcNow.AddDays(30));
+        Environment.SetEnvironmentVariable("WEB_SERVICE_URL", server.Url);
+
         GameObject app = new GameObject("App");
         app.AddComponent<FramerateController>();
         app.AddComponent<DontDestroyOnLoadScript>();
@@ -60,7 +65,11 @@ public static class Program
         popups.landmarks.AddNonViewed("Lighthouse");
         popups.popups.FSM.SwitchState<ShopPopupState>().OpenShop(CIG.Enums.ShopType.Residential);
 
+        CIGWebService webService = new GameObject("Web Service").AddComponent<CIGWebService>();
         Host.Run(5f, FrameTime);
+        RunUntil(() => webService.HasPulled);
+        popups.popups.FSM.SwitchState<SocialPopupState>().RedeemCode("WELCOME");
+        RunUntil(() => popups.popups.FSM.CurrentState is ReceiveRewardPopupState);
 
         Console.WriteLine("Frame rate: " + Application.targetFrameRate);
         Console.WriteLine("Music playing: " + audio.GetComponent<AudioSource>().isPlaying);
@@ -72,7 +81,22 @@ public static class Program
         Console.WriteLine("Gold after today's reward: " + rewards.gameState.GetValue("Gold"));
         Console.WriteLine("Shop shows " + popups.shopItemsTitle.text + " (sale: " + popups.saleIcon.activeSelf + "), new in the shop: "
             + popups.badges.GetCount(CIG.Enums.BadgeCategory.HUD));
+        Console.WriteLine("Friend code " + webService.UserKey + ", gift code reward: " + popups.rewardText.text.Replace("\n", ", "));
         Console.WriteLine("Camera at " + islandScene.camera.transform.position + ", size " + islandScene.camera.orthographicSize.ToString("F2"));
         Console.WriteLine("Ran " + Time.frameCount + " frames, " + Time.time.ToString("F1") + " s.");
+        server.Dispose();
+    }
+
+    /// <summary>
+    /// Runs frames in real time until the condition holds, for five seconds at most: the server
+    /// answers on its own clock.
+    /// </summary>
+    private static void RunUntil(Func<bool> condition)
+    {
+        for (int i = 0; i < 500 && !condition(); i++)
+        {
+            Host.Frame(FrameTime);
+            System.Threading.Thread.Sleep(10);
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -27,6 +28,19 @@ public abstract class SceneTest : IDisposable
     private void OnLog(string condition, string stackTrace, LogType type)
     {
         Logs.Add(new KeyValuePair<LogType, string>(type, condition));
+    }
+
+    /// <summary>
+    /// Runs frames until the condition holds, for five seconds at most: for answers from a server.
+    /// </summary>
+    protected static void RunUntil(Func<bool> condition)
+    {
+        for (int i = 0; i < 500 && !condition(); i++)
+        {
+            Host.Frame(0.02f);
+            Thread.Sleep(10);
+        }
+        Assert.True(condition());
     }
 
     protected bool Logged(LogType type, string part)

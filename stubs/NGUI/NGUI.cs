@@ -309,3 +309,12 @@ public class UIGrid : MonoBehaviour
         }
     }
 }
+
+public class UIInput : MonoBehaviour
+{
+    public string value = "";
+}
+
+public class UIButton : MonoBehaviour
+{
+}
