@@ -66,6 +66,7 @@ public static class Program
         popups.popups.FSM.SwitchState<ShopPopupState>().OpenShop(CIG.Enums.ShopType.Residential);
 
         CIGWebService webService = new GameObject("Web Service").AddComponent<CIGWebService>();
+        AdsScene ads = new AdsScene();
         Host.Run(5f, FrameTime);
         RunUntil(() => webService.HasPulled);
         popups.popups.FSM.SwitchState<SocialPopupState>().RedeemCode("WELCOME");
@@ -82,6 +83,8 @@ public static class Program
         Console.WriteLine("Shop shows " + popups.shopItemsTitle.text + " (sale: " + popups.saleIcon.activeSelf + "), new in the shop: "
             + popups.badges.GetCount(CIG.Enums.BadgeCategory.HUD));
         Console.WriteLine("Friend code " + webService.UserKey + ", gift code reward: " + popups.rewardText.text.Replace("\n", ", "));
+        Console.WriteLine("Video ads: for this player " + ads.videoAds.IsAvailableForPlayer + ", ready " + ads.videoAds.IsReady
+            + " (first played " + CIGGameStats.Instance.FirstDateTimePlayed.ToString("u") + ", saved under " + Application.persistentDataPath + ")");
         Console.WriteLine("Camera at " + islandScene.camera.transform.position + ", size " + islandScene.camera.orthographicSize.ToString("F2"));
         Console.WriteLine("Ran " + Time.frameCount + " frames, " + Time.time.ToString("F1") + " s.");
         server.Dispose();

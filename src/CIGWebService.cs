@@ -18,40 +18,16 @@ public sealed class CIGWebService : SingletonMonobehaviour<CIGWebService>
 		public string Text;
 	}
 
-	/// <summary>
-	/// The server's properties: "name=value" lines.
-	/// </summary>
-	public class ServerProperties
-	{
-		private readonly Dictionary<string, string> _values;
-
-		public ServerProperties(Dictionary<string, string> values)
-		{
-			_values = values;
-		}
-
-		public bool GetBoolean(string key, bool defaultValue)
-		{
-			string value;
-			bool result;
-			return _values.TryGetValue(key, out value) && bool.TryParse(value, out result) ? result : defaultValue;
-		}
-
-		public int GetInt(string key, int defaultValue)
-		{
-			string value;
-			int result;
-			return _values.TryGetValue(key, out value) && int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : defaultValue;
-		}
-	}
-
 	public delegate void PullRequestCompletedEventHandler();
 
 	public event PullRequestCompletedEventHandler PullRequestCompleted;
 
 	public string UserKey { get; private set; }
 	public bool HasPulled { get; private set; }
-	public ServerProperties Properties { get; private set; } = new ServerProperties(new Dictionary<string, string>());
+	/// <summary>
+	/// The server's properties, by name; CIG.Extensions reads them.
+	/// </summary>
+	public Dictionary<string, string> Properties { get; private set; } = new Dictionary<string, string>();
 
 	private static string ServerUrl
 	{
@@ -131,7 +107,7 @@ public sealed class CIGWebService : SingletonMonobehaviour<CIGWebService>
 			UserKey = userKey;
 			values.Remove("user_key");
 		}
-		Properties = new ServerProperties(values);
+		Properties = values;
 		HasPulled = true;
 		FirePullRequestCompletedEvent();
 	}

@@ -1,4 +1,5 @@
 using System;
+using CIG.Extensions;
 using Server;
 using UnityEngine;
 using Xunit;
