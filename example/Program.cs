@@ -65,6 +65,10 @@ public static class Program
         popups.landmarks.AddNonViewed("Lighthouse");
         popups.popups.FSM.SwitchState<ShopPopupState>().OpenShop(CIG.Enums.ShopType.Residential);
 
+        CraneScene craneScene = new CraneScene();
+        craneScene.cranes.SetCraneCount(Island.City, 2);
+        craneScene.cranes.MoveCrane(Island.City, Island.Desert);
+
         CIGWebService webService = new GameObject("Web Service").AddComponent<CIGWebService>();
         AdsScene ads = new AdsScene();
         Host.Run(5f, FrameTime);
@@ -85,6 +89,8 @@ public static class Program
         Console.WriteLine("Friend code " + webService.UserKey + ", gift code reward: " + popups.rewardText.text.Replace("\n", ", "));
         Console.WriteLine("Video ads: for this player " + ads.videoAds.IsAvailableForPlayer + ", ready " + ads.videoAds.IsReady
             + " (first played " + CIGGameStats.Instance.FirstDateTimePlayed.ToString("u") + ", saved under " + Application.persistentDataPath + ")");
+        Console.WriteLine("Cranes: City " + craneScene.cranes.GetCraneCount(Island.City) + ", Desert " + craneScene.cranes.GetCraneCount(Island.Desert)
+            + ", in transfer " + craneScene.cranes.TransfersInProgress.Count);
         Console.WriteLine("Camera at " + islandScene.camera.transform.position + ", size " + islandScene.camera.orthographicSize.ToString("F2"));
         Console.WriteLine("Ran " + Time.frameCount + " frames, " + Time.time.ToString("F1") + " s.");
         server.Dispose();

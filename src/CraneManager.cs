@@ -9,6 +9,8 @@ public sealed class CraneManager : SingletonMonobehaviour<CraneManager> {
 
 	public ObservableList<CraneTransfer> TransfersInProgress { get; private set; }
 
+	readonly System.Collections.Generic.Dictionary<Island, int> _craneCounts = new System.Collections.Generic.Dictionary<Island, int> ();
+
 	protected override void Awake() {
 
 		base.Awake ();
@@ -50,10 +52,12 @@ public sealed class CraneManager : SingletonMonobehaviour<CraneManager> {
 	}
 
 	public int GetCraneCount(Island island) {
-		return 0;
+		int count;
+		return _craneCounts.TryGetValue (island, out count) ? count : 0;
 	}
 
 	public void SetCraneCount(Island island, int count) {
+		_craneCounts [island] = count;
 	}
 
 	void HandleCraneTransferFinished (CraneTransfer finishedTransfer)

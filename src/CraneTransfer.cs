@@ -82,7 +82,10 @@ public class CraneTransfer {
 	}
 
 	public void SpeedUp() {
-
+		// The rest of the transfer runs now: the crane arrives and the finish is raised.
+		if (_transferBehaviour != null) {
+			Scheduler.Instance.CompleteRoutine (_transferBehaviour);
+		}
 	}
 
 	IEnumerator WaitForTransfer () {
