@@ -15,6 +15,9 @@ public static class Program
         server.AddGiftCode("WELCOME", "1 Gold=250 Cash=5", DateTime.UtcNow.AddDays(30));
         Environment.SetEnvironmentVariable("WEB_SERVICE_URL", server.Url);
 
+        // The device's part: the native consent plugin is in the app, and the user accepts.
+        NativePlugins.ConsentRequesterPlugin.Install();
+
         GameObject app = new GameObject("App");
         app.AddComponent<FramerateController>();
         app.AddComponent<DontDestroyOnLoadScript>();
@@ -65,6 +68,8 @@ public static class Program
         popups.landmarks.AddNonViewed("Lighthouse");
         popups.popups.FSM.SwitchState<ShopPopupState>().OpenShop(CIG.Enums.ShopType.Residential);
 
+        CIG.ConsentRequester.ShowConsentDialog("Your privacy", "We use data to improve the game.", "Terms", "Accept", "App", "OnConsentResult");
+
         CraneScene craneScene = new CraneScene();
         craneScene.cranes.SetCraneCount(Island.City, 2);
         craneScene.cranes.MoveCrane(Island.City, Island.Desert);
@@ -91,6 +96,8 @@ public static class Program
             + " (first played " + CIGGameStats.Instance.FirstDateTimePlayed.ToString("u") + ", saved under " + Application.persistentDataPath + ")");
         Console.WriteLine("Cranes: City " + craneScene.cranes.GetCraneCount(Island.City) + ", Desert " + craneScene.cranes.GetCraneCount(Island.Desert)
             + ", in transfer " + craneScene.cranes.TransfersInProgress.Count);
+        Console.WriteLine("Consent asked: " + CIG.ConsentRequester.HasRequestedConsent + ", given: " + CIG.ConsentRequester.HasConsent
+            + ", in the EU: " + CIG.ConsentRequester.IsLocatedInEU);
         Console.WriteLine("Camera at " + islandScene.camera.transform.position + ", size " + islandScene.camera.orthographicSize.ToString("F2"));
         Console.WriteLine("Ran " + Time.frameCount + " frames, " + Time.time.ToString("F1") + " s.");
         server.Dispose();
