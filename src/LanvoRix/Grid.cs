@@ -140,13 +140,9 @@ namespace LanvoRix {
         /// there; else only the free ones.
         /// </summary>
         public void AddTileAt(GridTile tile, GridIndex index, bool forced) {
-            GridSize size = tile.currentSize;
-            for (int v = index.v; v > index.v - size.v; v--) {
-                for (int u = index.u; u > index.u - size.u; u--) {
-                    GridElement element = this[u, v];
-                    if (element != null && (forced || element.Tile == null)) {
-                        element.Tile = tile;
-                    }
+            foreach (GridElement element in Footprint(index, tile.currentSize)) {
+                if (forced || element.Tile == null) {
+                    element.Tile = tile;
                 }
             }
         }
@@ -158,12 +154,9 @@ namespace LanvoRix {
         public void RemoveAtIndex(GridIndex index, GridSize size, bool forced) {
             GridElement first = this[index];
             GridTile tile = first == null ? null : first.Tile;
-            for (int v = index.v; v > index.v - size.v; v--) {
-                for (int u = index.u; u > index.u - size.u; u--) {
-                    GridElement element = this[u, v];
-                    if (element != null && (forced || element.Tile == tile)) {
-                        element.Tile = null;
-                    }
+            foreach (GridElement element in Footprint(index, size)) {
+                if (forced || element.Tile == tile) {
+                    element.Tile = null;
                 }
             }
         }
@@ -173,15 +166,26 @@ namespace LanvoRix {
         /// </summary>
         public void MoveTileFrom(GridTile tile, GridIndex oldIndex, bool forced) {
             int reach = Mathf.Max(tile.size.u, tile.size.v);
-            for (int v = oldIndex.v; v > oldIndex.v - reach; v--) {
-                for (int u = oldIndex.u; u > oldIndex.u - reach; u--) {
-                    GridElement element = this[u, v];
-                    if (element != null && element.Tile == tile) {
-                        element.Tile = null;
-                    }
+            foreach (GridElement element in Footprint(oldIndex, new GridSize(reach, reach))) {
+                if (element.Tile == tile) {
+                    element.Tile = null;
                 }
             }
             AddTileAt(tile, tile.index, forced);
+        }
+
+        /// <summary>
+        /// The cells of a footprint within the grid: from index back toward lower u and v.
+        /// </summary>
+        private System.Collections.Generic.IEnumerable<GridElement> Footprint(GridIndex index, GridSize size) {
+            for (int v = index.v; v > index.v - size.v; v--) {
+                for (int u = index.u; u > index.u - size.u; u--) {
+                    GridElement element = this[u, v];
+                    if (element != null) {
+                        yield return element;
+                    }
+                }
+            }
         }
 
         /// <summary>
