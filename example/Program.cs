@@ -80,6 +80,7 @@ public static class Program
         RunUntil(() => webService.HasPulled);
         popups.popups.FSM.SwitchState<SocialPopupState>().RedeemCode("WELCOME");
         RunUntil(() => popups.popups.FSM.CurrentState is ReceiveRewardPopupState);
+        Host.Run(30f, FrameTime);
 
         Console.WriteLine("Frame rate: " + Application.targetFrameRate);
         Console.WriteLine("Music playing: " + audio.GetComponent<AudioSource>().isPlaying);

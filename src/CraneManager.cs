@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections.Generic;
 using IXBERO.Core;
 using Engine.Models;
 
@@ -9,7 +10,7 @@ public sealed class CraneManager : SingletonMonobehaviour<CraneManager> {
 
 	public ObservableList<CraneTransfer> TransfersInProgress { get; private set; }
 
-	readonly System.Collections.Generic.Dictionary<Island, int> _craneCounts = new System.Collections.Generic.Dictionary<Island, int> ();
+	readonly Dictionary<Island, int> _craneCounts = new Dictionary<Island, int> ();
 
 	protected override void Awake() {
 
