@@ -161,17 +161,6 @@ namespace UnityEngine
                 Collect(child.gameObject, includeInactive, found);
         }
 
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                T found = t.gameObject.GetComponent<T>();
-                if (found != null)
-                    return found;
-            }
-            return default(T);
-        }
-
         public static GameObject Find(string name)
         {
             foreach (GameObject go in Host.GameObjects)
@@ -215,14 +204,12 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive) { return _gameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>() { return _gameObject.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return _gameObject.GetComponentsInChildren<T>(includeInactive); }
-        public T GetComponentInParent<T>() { return _gameObject.GetComponentInParent<T>(); }
         public void SendMessage(string methodName, object value, SendMessageOptions options) { _gameObject.SendMessage(methodName, value, options); }
     }
 
     public class Behaviour : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isActiveAndEnabled { get { return enabled && gameObject.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
@@ -268,9 +255,7 @@ namespace UnityEngine
             _timers.Add(new Host.Timer { Method = methodName, Due = Time.time + time, Repeat = repeatRate });
         }
 
-        public void CancelInvoke() { _timers.Clear(); }
         public void CancelInvoke(string methodName) { _timers.RemoveAll(t => t.Method == methodName); }
-        public bool IsInvoking() { return _timers.Count > 0; }
         public bool IsInvoking(string methodName) { return _timers.Exists(t => t.Method == methodName); }
     }
 
@@ -290,8 +275,6 @@ namespace UnityEngine
         }
 
         public Transform root { get { return _parent == null ? this : _parent.root; } }
-        public int childCount { get { return _children.Count; } }
-        public Transform GetChild(int index) { return _children[index]; }
         public IEnumerator GetEnumerator() { return _children.ToArray().GetEnumerator(); }
 
         public Vector3 lossyScale
