@@ -111,6 +111,27 @@ public class BuilderTests : IslandTest
     }
 
     [Fact]
+    public void ACancelledOrRefusedMovePutsAMirroredTileBackOnBothItsCells()
+    {
+        GridTile house = Build(Scene.house, 5, 11);
+        Assert.True(Builder.BuildAt(Scene.shop, new GridIndex(9, 3), true, false));
+        GridTile shop = Scene.grid[9, 3].Tile;
+        Builder.BeginMove(shop.gameObject);
+        Assert.Null(Scene.grid[9, 2].Tile);
+        Builder.CancelBuild();
+        Assert.Same(shop, Scene.grid[9, 2].Tile);
+        Assert.Same(shop, Scene.grid[9, 3].Tile);
+        Assert.Equal(GridTile.Status.Created, shop.status);
+
+        Builder.BeginMove(shop.gameObject);
+        Builder.UpdateBuild(new GridIndex(5, 11));
+        Assert.Null(Builder.FinishBuild());
+        Assert.Same(shop, Scene.grid[9, 2].Tile);
+        Assert.Same(house, Scene.grid[5, 10].Tile);
+        Assert.Same(house, Scene.grid[5, 11].Tile);
+    }
+
+    [Fact]
     public void DestroyingATileFreesItsCellsAndTellsItsPriorStatus()
     {
         GridTile house = Build(Scene.house, 5, 5);
@@ -175,6 +196,14 @@ public class BuilderTests : IslandTest
         Assert.True(house.hasRoad);
         Assert.False(Scene.vehicles.isBuildingRoads);
         Assert.NotNull(Scene.vehicles.GetRoadAt(new GridIndex(3, 5)));
+
+        // A house built beside the street sees it; moved away, it no longer does.
+        Building later = Build(Scene.house, 3, 4).GetComponent<Building>();
+        Assert.True(later.hasRoad);
+        Builder.BeginMove(later.gameObject);
+        Builder.UpdateBuild(new GridIndex(9, 9));
+        Builder.FinishBuild();
+        Assert.False(later.hasRoad);
 
         Builder.DestroyTile(Scene.grid[3, 5].Tile);
         Builder.DestroyTile(Scene.grid[2, 5].Tile);

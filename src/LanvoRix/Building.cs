@@ -8,17 +8,25 @@ namespace LanvoRix {
     public class Building : MonoBehaviour {
         public bool checkForRoad;
 
-        public bool hasRoad { get; private set; }
+        /// <summary>
+        /// Whether a road runs along the tile where it stands now: read from its neighbours, so a
+        /// road that was there before the building was built or moved counts too.
+        /// </summary>
+        public bool hasRoad {
+            get {
+                GridTile tile = GetComponent<GridTile>();
+                if (!checkForRoad || tile.grid == null) return false;
+                foreach (GridTile neighbour in tile.grid.GetNeighbourTiles(tile)) {
+                    if (neighbour.GetComponent<Road>() != null) {
+                        return true;
+                    }
+                }
+                return false;
+            }
+        }
 
         public void OnAdjacentRoadsChanged(GridTile roadTile) {
-            GridTile tile = GetComponent<GridTile>();
-            hasRoad = false;
-            if (tile.grid == null) return;
-            foreach (GridTile neighbour in tile.grid.GetNeighbourTiles(tile)) {
-                if (neighbour.GetComponent<Road>() != null) {
-                    hasRoad = true;
-                }
-            }
+            // Nothing to keep: hasRoad reads the neighbours each time.
         }
     }
 
