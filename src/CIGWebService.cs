@@ -3,12 +3,15 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
+using CIG;
 using IXBERO.Core;
+using IXBERO.Storage;
 using UnityEngine;
 
 /// <summary>
 /// The game's web service: pulls the player's user key (its friend code) and the server's
-/// properties, and redeems codes. The server's address is the setting WEB_SERVICE_URL.
+/// properties, and redeems codes. The server's address is the setting WEB_SERVICE_URL. The user
+/// key is saved, so the next launch pulls as the same player.
 /// </summary>
 public sealed class CIGWebService : SingletonMonobehaviour<CIGWebService>
 {
@@ -21,6 +24,9 @@ public sealed class CIGWebService : SingletonMonobehaviour<CIGWebService>
 	public delegate void PullRequestCompletedEventHandler();
 
 	public event PullRequestCompletedEventHandler PullRequestCompleted;
+
+	private const string StorageKey = "CIGWebService";
+	private const string UserKeyKey = "UserKey";
 
 	public string UserKey { get; private set; }
 	public bool HasPulled { get; private set; }
@@ -36,6 +42,7 @@ public sealed class CIGWebService : SingletonMonobehaviour<CIGWebService>
 
 	private void Start()
 	{
+		UserKey = new StorageDictionary(Storage.Load(StorageKey)).Get<string>(UserKeyKey, null);
 		ForcePullRequest();
 	}
 
@@ -105,6 +112,7 @@ public sealed class CIGWebService : SingletonMonobehaviour<CIGWebService>
 		if (values.TryGetValue("user_key", out userKey))
 		{
 			UserKey = userKey;
+			Storage.Save(StorageKey, new Dictionary<string, object> { { UserKeyKey, userKey } });
 			values.Remove("user_key");
 		}
 		Properties = values;

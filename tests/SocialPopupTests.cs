@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using CIG.Extensions;
 using Server;
 using UnityEngine;
@@ -7,6 +8,7 @@ using Xunit;
 public class SocialPopupTests : SceneTest
 {
     private readonly GameServer _server = new GameServer();
+    private readonly string _folder = Path.Combine(Path.GetTempPath(), "social-" + Guid.NewGuid());
     private readonly PopupScene _popups;
     private readonly CIGGameState _gameState;
     private CIGWebService _webService;
@@ -15,6 +17,7 @@ public class SocialPopupTests : SceneTest
     public SocialPopupTests()
     {
         Environment.SetEnvironmentVariable("WEB_SERVICE_URL", _server.Url);
+        Application.persistentDataPath = _folder;
         _popups = new PopupScene();
         _gameState = new GameObject("Game State").AddComponent<CIGGameState>();
     }
@@ -23,6 +26,9 @@ public class SocialPopupTests : SceneTest
     {
         base.Dispose();
         _server.Dispose();
+        Application.persistentDataPath = null;
+        if (Directory.Exists(_folder))
+            Directory.Delete(_folder, true);
     }
 
     private void StartWebService()
@@ -37,6 +43,7 @@ public class SocialPopupTests : SceneTest
     private void Redeem(string code)
     {
         SocialPopupState social = OpenSocial();
+        Assert.True(_popups.socialView.RedeemButton.enabled);
         social.RedeemCode(code);
         Assert.False(_popups.socialView.RedeemButton.enabled);
         RunUntil(() => !_popups.socialView.IsOpen || _popups.socialView.RedeemButton.enabled);
@@ -80,6 +87,20 @@ public class SocialPopupTests : SceneTest
     }
 
     [Fact]
+    public void ASecondLaunchKeepsTheFriendCode()
+    {
+        StartWebService();
+        string friendCode = _webService.UserKey;
+        UnityEngine.Object.Destroy(_webService.gameObject);
+        Host.Frame(0.02f);
+
+        StartWebService();
+        Assert.Equal(friendCode, _webService.UserKey);
+        OpenSocial();
+        Assert.Equal(friendCode, _popups.friendCode.text);
+    }
+
+    [Fact]
     public void AGiftCodePaysItsRewardAndShowsIt()
     {
         _server.AddGiftCode("SUMMER", "2 Gold=500 Cash=3", DateTime.UtcNow.AddDays(1));
@@ -90,6 +111,11 @@ public class SocialPopupTests : SceneTest
         Assert.Equal("giftcode_redeemed", CIG.Analytics.Logged[CIG.Analytics.Logged.Count - 1]);
         Assert.IsType<ReceiveRewardPopupState>(_popups.popups.FSM.CurrentState);
         Assert.Equal("500 Gold\n3 Cash", _popups.rewardText.text);
+
+        // The popup opened again takes a second code.
+        _server.AddGiftCode("WINTER", "1 Gold=20", DateTime.UtcNow.AddDays(1));
+        Redeem("WINTER");
+        Assert.Equal(520m, _gameState.GetValue("Gold"));
     }
 
     [Fact]

@@ -10,7 +10,7 @@ public class PopupView : MonoBehaviour
 		get { return gameObject.activeSelf; }
 	}
 
-	public void Open()
+	public virtual void Open()
 	{
 		gameObject.SetActive(true);
 	}

@@ -22,6 +22,16 @@ public class SocialPopupView : PopupView
 		get { return _redeemButton; }
 	}
 
+	/// <summary>
+	/// Opens with the box and button on, whatever the last redeem left them.
+	/// </summary>
+	public override void Open()
+	{
+		base.Open();
+		_redeemInputbox.enabled = true;
+		_redeemButton.enabled = true;
+	}
+
 	public void SetFriendCode(string friendCode)
 	{
 		_friendCode.text = friendCode;
