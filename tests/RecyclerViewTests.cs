@@ -72,6 +72,18 @@ public class RecyclerViewTests : SceneTest
     }
 
     [Fact]
+    public void AListRefilledAfterItWasEmptyStartsWithItsFirstRowAtTheTop()
+    {
+        UnityRecyclerView recycler = Recycler(UIScrollView.Movement.Vertical, 0);
+        Host.Frame(0.1f);
+        recycler.Initialize(6, (go, i) => go.GetComponent<UILabel>().text = "Row " + i);
+        recycler.ScrollPosition = 0f;
+        Host.Frame(0.1f);
+        UILabel first = recycler.itemParent.GetComponentsInChildren<UILabel>().First(l => l.text == "Row 0");
+        Assert.Equal(_list.scrollView.panel.worldCorners[1].y, first.worldCorners[1].y, 3);
+    }
+
+    [Fact]
     public void RemovingShiftsTheRowsAfterItOnly()
     {
         UnityRecyclerView recycler = Recycler(UIScrollView.Movement.Vertical, 20);

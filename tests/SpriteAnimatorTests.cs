@@ -46,7 +46,13 @@ public class SpriteAnimatorTests : SceneTest
         animator.Pause();
         Assert.Equal("1,1", Shown(animator, 2, 0.25f));
         animator.Play();
-        Assert.Equal("2,0,1", Shown(animator, 3, 0.25f));
+        Assert.Equal("2,0,1,2", Shown(animator, 4, 0.25f));
+
+        // A shorter clip starts from its own first frame.
+        SpriteAnimation shorter = Clip(WrapMode.Loop, 4);
+        Host.Set(shorter, "frames", new[] { _frames[0], _frames[1] });
+        animator.Play(shorter);
+        Assert.Equal("0,1,0", Shown(animator, 3, 0.25f));
         animator.Stop();
         Assert.Equal(1, _stops);
     }
@@ -79,8 +85,9 @@ public class SpriteAnimatorTests : SceneTest
     [Fact]
     public void PingPongBouncesBetweenTheEnds()
     {
-        SpriteAnimator animator = Animator(Clip(WrapMode.PingPong, 2));
-        Assert.Equal("0,0,1,1,2,2,2,1,1,0,0", Shown(animator, 11, 0.3125f));
+        // The steps land on the turns: the last frame shows there.
+        SpriteAnimator animator = Animator(Clip(WrapMode.PingPong, 4));
+        Assert.Equal("0,1,2,2,2,1,0,1,2,2", Shown(animator, 10, 0.25f));
         Assert.Equal(0, _stops);
     }
 

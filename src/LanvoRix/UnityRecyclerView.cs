@@ -486,10 +486,11 @@ namespace LanvoRix
 			DestroyStretchers();
 
 			// Stretchers are empty widgets of row size at the first and last index. They make the
-			// scroll view's content bounds span the whole list while only a few rows exist.
+			// scroll view's content bounds span the whole list while only a few rows exist. An empty
+			// list has both at index 0, so none lies above the first row.
 			_startStretcher = AddStretcher(GetPositionForIndex(0));
 
-			_endStretcher = AddStretcher(GetPositionForIndex(_maxPosition - 1));
+			_endStretcher = AddStretcher(GetPositionForIndex(Mathf.Max(_maxPosition - 1, 0)));
 		}
 
 		private void DestroyStretchers()

@@ -71,8 +71,9 @@ namespace TELLETOR.Components
             {
                 float spf = 1f / clip.FPS;
                 // The frame index is time divided by seconds per frame. For example, 12 fps at
-                // 0.25 s gives frame 3. The modulo keeps it inside the frame array.
-                int frameIndex = Mathf.FloorToInt(currentTime / spf) % clip.Frames.Length;
+                // 0.25 s gives frame 3. The clamp keeps it inside the frame array, so the turn of a
+                // ping-pong, at the full clip length, shows the last frame.
+                int frameIndex = Mathf.FloorToInt(currentTime / spf);
                 frameIndex = Mathf.Clamp(frameIndex, 0, clip.Frames.Length - 1);
 
                 if (frameIndex != currentFrame)
@@ -127,6 +128,14 @@ namespace TELLETOR.Components
         /// </summary>
         public void Play(SpriteAnimation clip)
         {
+            // Another clip starts from its first frame; the same clip resumes where it was.
+            if (clip != this.clip)
+            {
+                currentTime = 0;
+                timeFromStart = 0;
+                currentFrame = 0;
+            }
+
             //start playback
             this.clip = clip;
 
