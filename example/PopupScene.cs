@@ -49,7 +49,6 @@ public class PopupScene
         GameObject items = new GameObject("Shop Items");
         items.SetActive(false);
         UIGrid grid = items.AddComponent<UIGrid>();
-        grid.arrangement = UIGrid.Arrangement.Vertical;
         grid.cellHeight = 430f;
         shopItems = items.AddComponent<ShopItems>();
         Host.Set(shopItems, "shopPrefab", slot);

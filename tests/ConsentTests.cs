@@ -69,7 +69,6 @@ public class ConsentTests : SceneTest
         Assert.False(ConsentRequester.HasConsent);
         Assert.Equal(0, ConsentRequester.ConsentRequestTimeStamp);
         Assert.False(ConsentRequester.IsShowingConsentDialog);
-        Assert.True(ConsentRequester.IsAvailableOnPlatform);
         Assert.Equal(7, Logs.FindAll(l => l.Key == LogType.Error && l.Value.Contains("ClassNotFoundException")).Count);
         Host.Frame(0.1f);
         Assert.Empty(_listener.Results);

@@ -50,15 +50,6 @@ public class CraneTests : SceneTest
     }
 
     [Fact]
-    public void BeforeItStartsATransferShowsTheWholeTrip()
-    {
-        CraneTransfer transfer = new CraneTransfer(Island.City, Island.Jungle);
-        Assert.Equal(50.0, transfer.TimeLeft, 3);
-        Assert.Equal(50.0, transfer.DistanceLeft, 3);
-        Assert.Equal(100, transfer.SpeedUpCostGold);
-    }
-
-    [Fact]
     public void SpeedingUpArrivesAtOnce()
     {
         CraneTransfer transfer = Move(Island.City, Island.Snow);

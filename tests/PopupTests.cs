@@ -24,9 +24,9 @@ public class PopupTests : SceneTest
     public void SwitchingPopupsLeavesTheOldOneAndOpensTheNewView()
     {
         ShopPopupState shop = _scene.popups.FSM.SwitchState<ShopPopupState>();
-        Assert.True(_scene.shopView.IsOpen);
+        Assert.True(_scene.shopView.gameObject.activeSelf);
         _scene.popups.ShowInfoPopup(text: "Hello");
-        Assert.False(_scene.shopView.IsOpen);
+        Assert.False(_scene.shopView.gameObject.activeSelf);
         Assert.True(_scene.infoText.gameObject.activeInHierarchy);
         Assert.Equal("Hello", _scene.infoText.text);
 
@@ -64,7 +64,7 @@ public class PopupTests : SceneTest
         ShopPopupState shop = _scene.popups.FSM.SwitchState<ShopPopupState>();
         shop.OpenShop(CIGEnums.ShopType.Community);
         Assert.IsType<ShopItemsPopupState>(_scene.popups.FSM.CurrentState);
-        Assert.False(_scene.shopView.IsOpen);
+        Assert.False(_scene.shopView.gameObject.activeSelf);
         Assert.True(_scene.shopItemsTitle.gameObject.activeInHierarchy);
         Assert.Equal("Community", _scene.shopItemsTitle.text);
     }

@@ -26,7 +26,7 @@ public class RecyclerViewTests : SceneTest
     {
         bool vertical = _list.scrollView.movement == UIScrollView.Movement.Vertical;
         return string.Join(",", _list.recycler.itemParent.GetComponentsInChildren<UILabel>()
-            .Where(l => l.text.StartsWith("Row") && l != null)
+            .Where(l => l.text.StartsWith("Row"))
             .OrderBy(l => vertical ? -l.transform.localPosition.y : l.transform.localPosition.x)
             .Select(l => l.text.Substring(4)));
     }

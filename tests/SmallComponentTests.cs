@@ -14,6 +14,13 @@ public class SmallComponentTests : SceneTest
         Second
     }
 
+    private class UpdateCounter : MonoBehaviour
+    {
+        public int updates;
+
+        private void Update() { updates++; }
+    }
+
     [Fact]
     public void FramerateControllerCapsTheFrameRateFromAwake()
     {
@@ -37,13 +44,14 @@ public class SmallComponentTests : SceneTest
     public void CrashOnPurposeThrowsTenSecondsAfterStartAndTheFrameGoesOn()
     {
         new GameObject("crash").AddComponent<CrashOnPurpose>();
-        SpriteRenderer other = new GameObject("other").AddComponent<SpriteRenderer>();
+        UpdateCounter other = new GameObject("other").AddComponent<UpdateCounter>();
         Host.Run(9.5f, 0.5f);
         Assert.DoesNotContain(Logs, l => l.Key == LogType.Exception);
         Host.Run(1f, 0.5f);
         Assert.True(Logged(LogType.Exception, "NullReferenceException"));
+        int updates = other.updates;
         Host.Frame(0.5f);
-        Assert.True(other != null);
+        Assert.Equal(updates + 1, other.updates);
     }
 
     [Fact]

@@ -46,7 +46,7 @@ public class SocialPopupTests : SceneTest
         Assert.True(_popups.socialView.RedeemButton.enabled);
         social.RedeemCode(code);
         Assert.False(_popups.socialView.RedeemButton.enabled);
-        RunUntil(() => !_popups.socialView.IsOpen || _popups.socialView.RedeemButton.enabled);
+        RunUntil(() => !_popups.socialView.gameObject.activeSelf || _popups.socialView.RedeemButton.enabled);
     }
 
     [Fact]
@@ -160,7 +160,7 @@ public class SocialPopupTests : SceneTest
         _server.AddGiftCode("EMPTY", "1 Gold=0", DateTime.UtcNow.AddDays(1));
         StartWebService();
         Redeem("EMPTY");
-        Assert.True(_popups.socialView.IsOpen);
+        Assert.True(_popups.socialView.gameObject.activeSelf);
         Assert.True(_popups.socialView.RedeemInputbox.enabled);
         Assert.True(Logged(LogType.Error, "Result did not have currencies"));
 

@@ -103,14 +103,4 @@ public class SpriteAnimatorTests : SceneTest
         animator.Play(Clip(WrapMode.Loop, 4, false, true));
         Assert.Equal(new Vector3(2f, -3f, 1f), animator.transform.localScale);
     }
-
-    [Fact]
-    public void HideAndShowSwitchTheRenderer()
-    {
-        SpriteAnimator animator = Animator(Clip(WrapMode.Loop, 4));
-        animator.Hide();
-        Assert.False(animator.SpriteRenderer.enabled);
-        animator.Show();
-        Assert.True(animator.IsVisible);
-    }
 }

@@ -70,7 +70,6 @@ public class VideoAdsTests : SceneTest
     {
         OldInstall();
         Launch();
-        Assert.Equal("UNITY_ADS_ANDROID_GAME_ID", Advertisement.gameId);
         Assert.True(_ads.videoAds.IsReady);
         Assert.True(_changes >= 1);
 

@@ -5,11 +5,6 @@ using UnityEngine;
 /// </summary>
 public class PopupView : MonoBehaviour
 {
-	public bool IsOpen
-	{
-		get { return gameObject.activeSelf; }
-	}
-
 	public virtual void Open()
 	{
 		gameObject.SetActive(true);

@@ -17,11 +17,8 @@ namespace UnityEngine.Advertisements
         public static ShowResult viewerResult = ShowResult.Finished;
 
         public static bool isInitialized { get; private set; }
-        public static string gameId { get; private set; }
-
         public static void Initialize(string gameId)
         {
-            Advertisement.gameId = gameId;
             isInitialized = true;
         }
 

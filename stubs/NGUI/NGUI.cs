@@ -115,7 +115,7 @@ public class UIPanel : MonoBehaviour
         {
             Vector3 scale = transform.lossyScale;
             Vector3 inverse = new Vector3(1f / scale.x, 1f / scale.y, 1f / scale.z);
-            return new Matrix4x4 { scale = inverse, translation = -Vector3.Scale(inverse, transform.position) };
+            return new Matrix4x4 { scale = inverse };
         }
     }
 
@@ -248,8 +248,6 @@ public abstract class UITweener : MonoBehaviour
     private float _factor;
     private float _direction = 1f;
 
-    public float tweenFactor { get { return _factor; } }
-
     /// <summary>
     /// Goes back to the start of the direction it plays in.
     /// </summary>
@@ -287,14 +285,10 @@ public class TweenScale : UITweener
 }
 
 /// <summary>
-/// Lays its active children out in a row or a column of cells.
+/// Lays its active children out in a column of cells.
 /// </summary>
 public class UIGrid : MonoBehaviour
 {
-    public enum Arrangement { Horizontal, Vertical }
-
-    public Arrangement arrangement = Arrangement.Horizontal;
-    public float cellWidth = 200f;
     public float cellHeight = 200f;
 
     public void Reposition()
@@ -304,7 +298,7 @@ public class UIGrid : MonoBehaviour
         {
             if (!child.gameObject.activeSelf)
                 continue;
-            child.localPosition = arrangement == Arrangement.Horizontal ? new Vector3(i * cellWidth, 0f, 0f) : new Vector3(0f, -i * cellHeight, 0f);
+            child.localPosition = new Vector3(0f, -i * cellHeight, 0f);
             i++;
         }
     }
@@ -312,7 +306,6 @@ public class UIGrid : MonoBehaviour
 
 public class UIInput : MonoBehaviour
 {
-    public string value = "";
 }
 
 public class UIButton : MonoBehaviour

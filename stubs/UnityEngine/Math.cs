@@ -87,14 +87,11 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// A translation and a scale: the transforms of a flat scene.
+    /// A scale: the part of a flat scene's transform that MultiplyVector applies to a direction.
     /// </summary>
     public struct Matrix4x4
     {
-        public Vector3 translation;
         public Vector3 scale;
-
-        public static Matrix4x4 identity { get { return new Matrix4x4 { scale = Vector3.one }; } }
 
         public Vector3 MultiplyVector(Vector3 vector) { return Vector3.Scale(scale, vector); }
     }

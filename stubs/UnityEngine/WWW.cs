@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
         private static readonly HttpClient _client = new HttpClient();
 
@@ -18,7 +18,6 @@ namespace UnityEngine
 
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
-            this.url = url;
             HttpRequestMessage message = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
             if (postData != null)
             {
@@ -53,12 +52,9 @@ namespace UnityEngine
             }
         }
 
-        public string url { get; private set; }
         public bool isDone { get { return _request.IsCompleted; } }
         public string error { get { return isDone ? _error : null; } }
         public string text { get { return isDone ? _text : ""; } }
         public override bool keepWaiting { get { return !isDone; } }
-
-        public void Dispose() { }
     }
 }

@@ -27,8 +27,7 @@ namespace CIG
 
     public enum AdProviderType
     {
-        Unity,
-        AdColony
+        Unity
     }
 
     public delegate void AdAvailabilityChangedEventHandler(IAdProvider provider);

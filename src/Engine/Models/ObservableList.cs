@@ -4,14 +4,10 @@ using System.Collections.Generic;
 namespace Engine.Models
 {
     /// <summary>
-    /// A list that tells when items are added or removed.
+    /// A list of items that can be added, removed and walked.
     /// </summary>
     public class ObservableList<T> : IEnumerable<T>
     {
-        public delegate void ListChangedEventHandler(ObservableList<T> list);
-
-        public event ListChangedEventHandler ListChangedEvent;
-
         private readonly List<T> _items = new List<T>();
 
         public int Count
@@ -22,17 +18,11 @@ namespace Engine.Models
         public void Add(T item)
         {
             _items.Add(item);
-            FireListChangedEvent();
         }
 
         public bool Remove(T item)
         {
-            bool removed = _items.Remove(item);
-            if (removed)
-            {
-                FireListChangedEvent();
-            }
-            return removed;
+            return _items.Remove(item);
         }
 
         public bool Contains(T item)
@@ -48,14 +38,6 @@ namespace Engine.Models
         IEnumerator IEnumerable.GetEnumerator()
         {
             return GetEnumerator();
-        }
-
-        private void FireListChangedEvent()
-        {
-            if (ListChangedEvent != null)
-            {
-                ListChangedEvent(this);
-            }
         }
     }
 }

@@ -8,7 +8,7 @@ namespace IXBERO.Scheduling
 {
     /// <summary>
     /// Runs work for other objects on later frames, for as long as its owner lives. A routine that
-    /// yields a number waits until Timing.time reaches it; one that yields a routine runs it first;
+    /// yields a double waits until Timing.time reaches it; one that yields a routine runs it first;
     /// any other yield waits a frame.
     /// </summary>
     public sealed class Scheduler : SingletonMonobehaviour<Scheduler>
@@ -79,9 +79,9 @@ namespace IXBERO.Scheduling
                 {
                     continue;
                 }
-                if (top.Current is double || top.Current is float || top.Current is int)
+                if (top.Current is double)
                 {
-                    running.WaitUntil = Convert.ToDouble(top.Current);
+                    running.WaitUntil = (double)top.Current;
                 }
                 else
                 {
