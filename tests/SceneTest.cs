@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -7,22 +8,28 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Gives each test an empty scene of the engine stand-in, and the messages logged in it.
+/// Gives each test an empty scene of the engine stand-in, the messages logged in it, and a folder
+/// of its own for saved data.
 /// </summary>
 public abstract class SceneTest : IDisposable
 {
     protected readonly List<KeyValuePair<LogType, string>> Logs = new List<KeyValuePair<LogType, string>>();
+    protected readonly string SavedDataFolder = Path.Combine(Path.GetTempPath(), "island-test-" + Guid.NewGuid());
 
     protected SceneTest()
     {
         Host.Reset();
         Application.logMessageReceived += OnLog;
+        Application.persistentDataPath = SavedDataFolder;
     }
 
     public virtual void Dispose()
     {
         Application.logMessageReceived -= OnLog;
         Host.Reset();
+        Application.persistentDataPath = null;
+        if (Directory.Exists(SavedDataFolder))
+            Directory.Delete(SavedDataFolder, true);
     }
 
     private void OnLog(string condition, string stackTrace, LogType type)

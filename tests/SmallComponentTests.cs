@@ -1,4 +1,3 @@
-using System;
 using System.ComponentModel;
 using System.IO;
 using UnityEngine;
@@ -75,23 +74,13 @@ public class SmallComponentTests : SceneTest
     [Fact]
     public void DiskSpaceCheckerWritesAndRemovesItsFileAndSeesAFullDisk()
     {
-        string folder = Path.Combine(Path.GetTempPath(), "disk-check-" + Guid.NewGuid());
-        Application.persistentDataPath = folder;
-        try
-        {
-            string file = Path.Combine(folder, "checkdiskspacefile.tmp");
-            Assert.True(DiskSpaceChecker.CanSaveFileOfSize(4));
-            Assert.False(File.Exists(file));
+        string file = Path.Combine(SavedDataFolder, "checkdiskspacefile.tmp");
+        Assert.True(DiskSpaceChecker.CanSaveFileOfSize(4));
+        Assert.False(File.Exists(file));
 
-            // A write to /dev/full fails as a write to a full disk does.
-            File.CreateSymbolicLink(file, "/dev/full");
-            Assert.False(DiskSpaceChecker.CanSaveFileOfSize(4));
-            Assert.DoesNotContain(Logs, l => l.Key == LogType.Error);
-        }
-        finally
-        {
-            Application.persistentDataPath = null;
-            Directory.Delete(folder, true);
-        }
+        // A write to /dev/full fails as a write to a full disk does.
+        File.CreateSymbolicLink(file, "/dev/full");
+        Assert.False(DiskSpaceChecker.CanSaveFileOfSize(4));
+        Assert.DoesNotContain(Logs, l => l.Key == LogType.Error);
     }
 }

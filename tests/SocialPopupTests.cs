@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using CIG.Extensions;
 using Server;
 using UnityEngine;
@@ -8,7 +7,6 @@ using Xunit;
 public class SocialPopupTests : SceneTest
 {
     private readonly GameServer _server = new GameServer();
-    private readonly string _folder = Path.Combine(Path.GetTempPath(), "social-" + Guid.NewGuid());
     private readonly PopupScene _popups;
     private readonly CIGGameState _gameState;
     private CIGWebService _webService;
@@ -17,7 +15,6 @@ public class SocialPopupTests : SceneTest
     public SocialPopupTests()
     {
         Environment.SetEnvironmentVariable("WEB_SERVICE_URL", _server.Url);
-        Application.persistentDataPath = _folder;
         _popups = new PopupScene();
         _gameState = new GameObject("Game State").AddComponent<CIGGameState>();
     }
@@ -26,9 +23,6 @@ public class SocialPopupTests : SceneTest
     {
         base.Dispose();
         _server.Dispose();
-        Application.persistentDataPath = null;
-        if (Directory.Exists(_folder))
-            Directory.Delete(_folder, true);
     }
 
     private void StartWebService()

@@ -12,7 +12,6 @@ using Xunit;
 public class VideoAdsTests : SceneTest
 {
     private readonly GameServer _server = new GameServer();
-    private readonly string _folder = Path.Combine(Path.GetTempPath(), "ads-" + Guid.NewGuid());
     private CIGWebService _webService;
     private AdsScene _ads;
     private int _changes;
@@ -20,7 +19,6 @@ public class VideoAdsTests : SceneTest
     public VideoAdsTests()
     {
         Environment.SetEnvironmentVariable("WEB_SERVICE_URL", _server.Url);
-        Application.persistentDataPath = _folder;
         Advertisement.hasFill = true;
         Advertisement.viewerResult = ShowResult.Finished;
         _server.SetProperty(null, "video2_rewards_unlock_seconds", "0");
@@ -30,9 +28,6 @@ public class VideoAdsTests : SceneTest
     {
         base.Dispose();
         _server.Dispose();
-        Application.persistentDataPath = null;
-        if (Directory.Exists(_folder))
-            Directory.Delete(_folder, true);
     }
 
     private static void Store(string key, Action<StorageDictionary> set)
@@ -99,7 +94,7 @@ public class VideoAdsTests : SceneTest
         Launch();
         Assert.True(_ads.videoAds.IsReady);
 
-        Directory.Delete(_folder, true);
+        Directory.Delete(SavedDataFolder, true);
         FirstPlayed(101);
         _server.SetProperty(null, "is_paying_user", "true");
         Launch();
@@ -121,7 +116,7 @@ public class VideoAdsTests : SceneTest
         Launch();
         Assert.False(_ads.videoAds.IsReady);
 
-        Directory.Delete(_folder, true);
+        Directory.Delete(SavedDataFolder, true);
         OldInstall();
         _server.SetProperty(null, "video2_rewards_unlock_seconds", "0");
         _server.SetProperty(null, "video2_rewards_timeout_seconds", "0");

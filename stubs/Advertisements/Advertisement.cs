@@ -17,6 +17,7 @@ namespace UnityEngine.Advertisements
         public static ShowResult viewerResult = ShowResult.Finished;
 
         public static bool isInitialized { get; private set; }
+
         public static void Initialize(string gameId)
         {
             isInitialized = true;
