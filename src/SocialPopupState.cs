@@ -23,11 +23,18 @@ public class SocialPopupState : PopupBaseState {
             ((SocialPopupView)View).SetFriendCode(SingletonMonobehaviour<CIGWebService>.Instance.UserKey);
         } else {
             ((SocialPopupView)View).SetFriendCode(Localization.Get("social_loading"));
-            // The handler is added on every entry that lacks a key and is never removed here.
+            // The handler is added on every entry that lacks a key and removed when the popup is left.
             if (SingletonMonobehaviour<CIGWebService>.Instance != null) {
                 SingletonMonobehaviour<CIGWebService>.Instance.PullRequestCompleted += UpdateView;
                 SingletonMonobehaviour<CIGWebService>.Instance.ForcePullRequest();
             }
+        }
+    }
+
+    public override void Leave(State newState) {
+        base.Leave(newState);
+        if (SingletonMonobehaviour<CIGWebService>.Instance != null) {
+            SingletonMonobehaviour<CIGWebService>.Instance.PullRequestCompleted -= UpdateView;
         }
     }
 

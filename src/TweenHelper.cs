@@ -10,7 +10,7 @@ public abstract class TweenHelper : MonoBehaviour
 		FinishedEvent?.Invoke(this);
 	}
 
-	public bool Running => curve == null ? false : CurrentTime < curve.keys[curve.keys.Length - 1].time;
+	public bool Running => curve == null || curve.keys.Length == 0 ? false : CurrentTime < curve.keys[curve.keys.Length - 1].time;
 	public float CurrentTime { get; private set; }
 	public decimal CurrentValue => curve == null ? 0 : (decimal) curve.Evaluate(CurrentTime);
 
@@ -35,17 +35,19 @@ public abstract class TweenHelper : MonoBehaviour
 		if (time == 0)
 		{
 			UpdateValueWrapper((decimal) goalValue);
+			// The curve of no length below then holds the goal, so the next tween starts there.
+			startValue = goalValue;
 		}
 		
-		// Each tween starts from the displayed value. For example, 10 to 50 over 1 second reads 30
-		// at 0.5 seconds.
-		curve = AnimationCurve.EaseInOut(0, (float) CurrentValue, time, goalValue);
+		// Each tween starts from the start value; the shorter forms pass the displayed value. For
+		// example, 10 to 50 over 1 second reads 30 at 0.5 seconds.
+		curve = AnimationCurve.EaseInOut(0, startValue, time, goalValue);
 		CurrentTime = 0;
 	}
 
 	private void Awake()
 	{
-		if (curve != null)
+		if (curve != null && curve.keys.Length > 0)
 		{
 			// A serialized curve starts at its end, so nothing plays on spawn.
 			CurrentTime = curve.keys[curve.keys.Length - 1].time;

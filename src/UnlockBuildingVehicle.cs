@@ -161,7 +161,7 @@ public class UnlockBuildingVehicle : MonoBehaviour
 
 				_location = p1 + new GridPoint(p2minP1.u * _currentT, p2minP1.v * _currentT);
 
-				if (_currentSegment >= 0 && _currentSegment < _flyingHeight.Length)
+				if (_currentSegment >= 0 && _currentSegment < _flyingHeight.Length - 1)
 				{
 					float startHeight = _flyingHeight[_currentSegment];
 					float targetHeight = _flyingHeight[_currentSegment + 1];

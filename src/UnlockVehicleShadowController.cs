@@ -48,7 +48,8 @@ public class UnlockVehicleShadowController : MonoBehaviour
 	{
 		_spriteRenderer = gameObject.GetComponent<SpriteRenderer>();
 		// Start from the vehicle's current location, so the first frame's movement delta is zero.
-		_lastLocation = _vehicle.Location;
+		if (_vehicle != null)
+			_lastLocation = _vehicle.Location;
 	}
 
 	protected virtual void Update()

@@ -121,4 +121,19 @@ public class DailyRewardTests : SceneTest
         Assert.Equal("Gold Icon|0", Shown(_scene.todayItem));
         Assert.Equal(1, finished);
     }
+
+    [Fact]
+    public void ATweenStartsFromItsStartValueAndAnUneditedCurvePlaysNothing()
+    {
+        _scene.todayAmount.TweenTo(100f, 0f, 1f);
+        Host.Run(0.5f, 0.05f);
+        Assert.Equal("50", _scene.todayAmount.GetComponent<UILabel>().text);
+
+        GameObject amount = new GameObject("Amount");
+        amount.SetActive(false);
+        Host.Set(amount.AddComponent<CurrencyTweenHelper>(), "curve", new AnimationCurve());
+        amount.SetActive(true);
+        Host.Run(0.5f, 0.05f);
+        Assert.DoesNotContain(Logs, l => l.Key == LogType.Exception);
+    }
 }

@@ -91,6 +91,8 @@ public class RecyclerViewTests : SceneTest
         Assert.Empty(_inits);
         recycler.OnItemRemoved(2);
         Assert.Equal(new[] { 2, 3, 4, 5, 6 }, _inits);
+        Host.Frame(0.1f);
+        Assert.Equal(Range(0, 6), Rows());
 
         recycler.ScrollPosition = 0.5f;
         Host.Frame(0.1f);

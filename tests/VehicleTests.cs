@@ -27,7 +27,8 @@ public class VehicleTests : IslandTest
     [Fact]
     public void TravelsThePathAtAnEvenSpeedAcrossSegmentsAndArrivesOnce()
     {
-        UnlockBuildingVehicle vehicle = Spawn(0f, 0f, 0f);
+        // Heights for the first two points alone: the last segment has no height to fly at.
+        UnlockBuildingVehicle vehicle = Spawn(0f, 0f);
         Assert.Same(Scene.grid.transform, vehicle.transform.parent);
         Assert.True(vehicle.GetComponent<SpriteRenderer>().enabled);
         Assert.Equal(Vector3.zero, vehicle.transform.localPosition);
@@ -45,6 +46,7 @@ public class VehicleTests : IslandTest
         Host.Run(1f, Tick);
         AssertNear(4f, 2f, vehicle.Location);
         Assert.Equal(1, _arrivals);
+        Assert.DoesNotContain(Logs, l => l.Key == LogType.Exception);
     }
 
     [Fact]

@@ -2,8 +2,8 @@ using UnityEngine;
 
 namespace CIG {
     /// <summary>
-    /// Static front for consent calls. The static constructor always sets the backing requester to
-    /// the Android implementation.
+    /// Static front for consent calls. The static constructor sets the backing requester to the
+    /// iOS implementation on iOS builds and to the Android one elsewhere.
     /// </summary>
     public static class ConsentRequester {
         public const string ConsentDialogResultCancelled = "cancelled";
@@ -11,7 +11,11 @@ namespace CIG {
         static IConsentRequester _consentRequester;
 
         static ConsentRequester() {
+#if UNITY_IOS
+            _consentRequester = new IOSConsentRequester();
+#else
             _consentRequester = new AndroidConsentRequester();
+#endif
         }
 
         public static void ShowConsentDialog(string title, string message, string tosButtonLabel, string acceptButtonLabel, string callbackGameObjectName, string callbackMethodName) {

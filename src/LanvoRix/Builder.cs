@@ -267,8 +267,8 @@ namespace LanvoRix {
             // Takes the tile out of the grid first, so its own cells count as free while it is
             // being moved. CancelBuild relies on _originalIndex to put it back.
             GridIndex moved_index = cloned_tile.index;
-            WillDestroyTile(cloned_tile, moved_index, cloned_tile.size);
-            grid.RemoveAtIndex(moved_index, cloned_tile.size, false);
+            WillDestroyTile(cloned_tile, moved_index, cloned_tile.currentSize);
+            grid.RemoveAtIndex(moved_index, cloned_tile.currentSize, false);
             // A moved tile stays visible even while other buildings are hidden, so the player can
             // see what they are carrying.
             if (tilesHidden) {
@@ -280,7 +280,7 @@ namespace LanvoRix {
             cloned_tile.status = GridTile.Status.Moving;
 
             UpdateCurrentTile(_currentTile, moved_index, cloned_tile.mirrored);
-            DidDestroyTile(cloned_tile, moved_index, cloned_tile.size);
+            DidDestroyTile(cloned_tile, moved_index, cloned_tile.currentSize);
 
             if (island.input != null) island.input.CenterViewOn(_currentTile.gameObject, true);
         }

@@ -49,7 +49,7 @@ namespace LanvoRix {
 
 		public static Clickable Instance(Component target) {
 
-			return Instance(target.gameObject);
+			return Instance(target == null ? null : target.gameObject);
 		
 		}
 

@@ -148,15 +148,12 @@ namespace LanvoRix {
         }
 
         /// <summary>
-        /// Frees the cells of a footprint. Forced, it frees them all; else those of the tile found
-        /// at index, by the footprint it stands on.
+        /// Frees the cells of a footprint. Forced, it frees them all; else only those that hold
+        /// the tile found at index.
         /// </summary>
         public void RemoveAtIndex(GridIndex index, GridSize size, bool forced) {
             GridElement first = this[index];
             GridTile tile = first == null ? null : first.Tile;
-            if (!forced && tile != null) {
-                size = tile.currentSize;
-            }
             foreach (GridElement element in Footprint(index, size)) {
                 if (forced || element.Tile == tile) {
                     element.Tile = null;

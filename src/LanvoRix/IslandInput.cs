@@ -183,7 +183,7 @@ public class IslandInput : MonoBehaviour {
 			float friction = Mathf.Pow(0.05f, passedTime);
 			// This converts the screen-pixel velocity into world units using the current zoom, so
 			// a zoomed-in camera drifts fewer world units per pixel.
-			float pixelsInUnit = island.islandWorldBounds.extents.y / camera.orthographicSize;
+			float pixelsInUnit = camera.pixelRect.height / (2f * camera.orthographicSize);
 			cameraAnimationVelocity *= friction;
 			float magnitude = Mathf.Sqrt(cameraAnimationVelocity.x * cameraAnimationVelocity.x + cameraAnimationVelocity.y * cameraAnimationVelocity.y);
 			Vector3 position = camera.transform.position;
@@ -996,10 +996,13 @@ public class IslandInput : MonoBehaviour {
 		{
 			if (fingers[fingerIndex].phase == FingerPhase.Ended)
 			{
-				// move the following fingers
+				// move the following fingers; the ended finger's sample buffer goes to the freed
+				// slot, so no two fingers share one
 				for (int j = fingerIndex; j < fingerCount - 1; j++)
 				{
+					Vector2[] velocities = fingers[j].velocities;
 					fingers[j] = fingers[j+1];
+					fingers[j+1].velocities = velocities;
 				}
 				fingers[fingerCount-1].id = InvalidFingerID;
 				fingerCount--;

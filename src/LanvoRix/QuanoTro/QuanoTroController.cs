@@ -227,9 +227,8 @@ namespace LanvoRix.QuanoTro {
                 if (request.Response.Code == 200) {
                     _installAccessToken = request.Response.AccessToken;
                 } else {
-                    // This clears the player token, not the install one, on any failed install
-                    // login.
-                    _playerAccessToken = new AccessToken();
+                    // Any failed install login clears the install token; the player token stays.
+                    _installAccessToken = new AccessToken();
                     // A 404 with error code 408 is logged as a warning because the install is
                     // expected to be recreated; the exception is still thrown.
                     if (request.Response.Code == 404 && request.Response.ErrorCode == 408) {
@@ -485,7 +484,7 @@ namespace LanvoRix.QuanoTro {
 
         JSONValue jsonDeviceInfo () {
             return new JSONValue(new JSONObject {
-                {"devicePlatform", new JSONValue(SystemInfo.deviceModel)},
+                {"devicePlatform", new JSONValue(Application.platform.ToString())},
                 {"deviceHardware", new JSONValue(SystemInfo.deviceModel)},
                 {"deviceOs", new JSONValue(SystemInfo.operatingSystem)},
                 {"deviceType", new JSONValue(SystemInfo.deviceType.ToString())}
