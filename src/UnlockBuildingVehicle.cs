@@ -314,13 +314,11 @@ public class UnlockBuildingVehicle : MonoBehaviour
 	}
 	protected virtual void UpdateTransform()
 	{
-		var position = _location;
-
-		var vehiclePos = GetPositionForGridPoint(position);
+		var vehiclePos = GetPositionForGridPoint(_location);
 		vehiclePos.z = 0;
 		transform.localPosition = vehiclePos + _flyingHeightOffset;
 
-		_spriteRenderer.sortingOrder = GridTile.GetSortingOrder(new GridIndex(position), new GridSize(sizeInTilesU, sizeInTilesV));
+		_spriteRenderer.sortingOrder = GridTile.GetSortingOrder(new GridIndex(_location), new GridSize(sizeInTilesU, sizeInTilesV));
 	}
 
 	#region internal functions

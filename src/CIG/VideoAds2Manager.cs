@@ -369,8 +369,7 @@ namespace CIG
                     return 0;
                 }
 
-                double totalSecondsToWait = _watchedVideoTimespan.TotalSeconds - DateTime.UtcNow.Subtract(_watchedVideoTimestamps[0]).TotalSeconds;
-                return totalSecondsToWait;
+                return _watchedVideoTimespan.TotalSeconds - DateTime.UtcNow.Subtract(_watchedVideoTimestamps[0]).TotalSeconds;
             }
         }
 

@@ -224,7 +224,7 @@ public class IslandInput : MonoBehaviour {
 		float pixelsPerInchInitial = GetInitialCameraPPI();
 		camera.orthographicSize = pixelsPerInchInitial * camera.pixelRect.height / (2f * island.pixelsPerUnit * island.dpi);
 
-		Vector3 initialPosition = (Vector3)GetInitialCameraPosition();
+		Vector3 initialPosition = GetInitialCameraPosition();
 		initialPosition.z = camera.transform.position.z;
 		camera.transform.position = initialPosition;
 
@@ -315,11 +315,11 @@ public class IslandInput : MonoBehaviour {
 		SpriteRenderer renderer = gameObject.GetComponent<SpriteRenderer>();
 		if (renderer == null)
 		{
-			CenterViewOn((Vector2)gameObject.transform.position, animated);
+			CenterViewOn(gameObject.transform.position, animated);
 		}
 		else
 		{
-			CenterViewOn((Vector2)renderer.bounds.center, animated);
+			CenterViewOn(renderer.bounds.center, animated);
 		}
 	}
 
@@ -579,7 +579,7 @@ public class IslandInput : MonoBehaviour {
 
 	protected virtual Vector2 GetInitialCameraPosition()
 	{
-		return (Vector2)island.islandWorldBounds.center;
+		return island.islandWorldBounds.center;
 	}
 
 	#region multitouch supports
@@ -764,11 +764,10 @@ public class IslandInput : MonoBehaviour {
 			// The scroll is applied in units of half the island height. One notch scaled by
 			// sensitivity and frame time shrinks the size, and the clamp then restores the zoom
 			// limits.
-			float oldOrthographicSize = island.islandCamera.orthographicSize / mouseScrollDeltaToOrthographicSize;
-			float OrthographicSize = mouseScroll * MouseScrollSensitivity * Time.unscaledDeltaTime;
-			oldOrthographicSize -= OrthographicSize;
+			float orthographicSize = island.islandCamera.orthographicSize / mouseScrollDeltaToOrthographicSize;
+			orthographicSize -= mouseScroll * MouseScrollSensitivity * Time.unscaledDeltaTime;
 
-			island.islandCamera.orthographicSize = oldOrthographicSize * mouseScrollDeltaToOrthographicSize;
+			island.islandCamera.orthographicSize = orthographicSize * mouseScrollDeltaToOrthographicSize;
 			RestrictCameraToBounds();
 		}
 
@@ -815,8 +814,7 @@ public class IslandInput : MonoBehaviour {
 							if (gameObject != null)
 							{
 								GridTile gridTile = gameObject.GetComponent<GridTile>();
-								GridTile currentTile = gridTile;
-								if (gridTile != null && currentTile == island.builder.currentTile)
+								if (gridTile != null && gridTile == island.builder.currentTile)
 								{
 									state = State.BuildingPanning;
 									// Offset from the tile's anchor point (origin plus half a cell

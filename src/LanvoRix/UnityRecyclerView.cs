@@ -142,7 +142,6 @@ namespace LanvoRix
 		{
 			set
 			{
-				var ScrollBar = this.ScrollBar;
 				// Restoring _lastScrollPosition after the set means the deferred OnScrolled
 				// compares against the position before this set, so it can still tell which way
 				// the list moved.
@@ -153,10 +152,10 @@ namespace LanvoRix
 			}
 			get
 			{
-				var ScrollBar = this.ScrollBar;
-				if (ScrollBar != null)
+				var scrollBar = ScrollBar;
+				if (scrollBar != null)
 				{
-					return ScrollBar.value;
+					return scrollBar.value;
 				}
 
 				return 0;
