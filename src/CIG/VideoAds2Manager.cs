@@ -202,8 +202,8 @@ namespace CIG
             var storageDictionary = new StorageDictionary(dict);
             _unlockStartTime = storageDictionary.GetDateTime(UnlockStartTimeKey, DateTime.UtcNow);
             _watchedVideoTimestamps = storageDictionary.GetDateTimeList(WatchedVideoTimestampsKey);
-            // Saves without this key load as 1, Available.
-            _availabilityState = (Video2AvailabilityState)storageDictionary.Get(Video2AvailableToPlayerKey, 1);
+            // Saves without this key load as Available.
+            _availabilityState = (Video2AvailabilityState)storageDictionary.Get(Video2AvailableToPlayerKey, (int)Video2AvailabilityState.Available);
         }
 
         private void OnDeserialized()
