@@ -22,7 +22,8 @@ public class SparkleTests : SceneTest
         Host.Run(duration - 0.1f, 0.05f);
         Assert.Equal(first, sparkle.transform.localPosition);
         Assert.InRange(sparkle.transform.localScale.x, 0.3f, 1f);
-        Host.Run(0.1f, 0.05f);
+        // A frame more than the time left, which the frames before may have just missed.
+        Host.Run(0.15f, 0.05f);
         Assert.NotEqual(first, sparkle.transform.localPosition);
         Assert.True(sparkle.transform.localScale.x < 0.5f);
     }

@@ -161,7 +161,8 @@ public class VideoAdsTests : SceneTest
         Assert.False(UnityVideoAdsProvider.Instance.IsReady);
         int changes = _changes;
         Advertisement.hasFill = true;
-        Host.Run(29f, 1f);
+        // To 29 s after the provider's first check, however long the pull took.
+        Host.Frame(29f - Time.time);
         Assert.Equal(changes, _changes);
         Host.Run(2f, 1f);
         Assert.True(UnityVideoAdsProvider.Instance.IsReady);
